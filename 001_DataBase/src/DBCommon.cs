@@ -1264,6 +1264,6 @@ namespace DataBase
         /// <summary>
         /// Adds an event handler that is called when an exception happens on an object
         /// </summary>
-        public event CommandExceptionDelegate CommandError;
+        public event DataBase.CommandExceptionDelegate CommandError;
     }
 }

@@ -31,9 +31,9 @@ namespace DataBase
             // Attempt to load the document
             try
             {
-                // Path must not be null. A trailing backslash is added so that "C:\cfg" and
-                // "C:\cfg\" both resolve to "C:\cfg\DBConfig.xml".
-                if (!Path.EndsWith("\\")) { Path += "\\"; }
+                // Path must not be null. A trailing directory separator is added so that "/cfg" and
+                // "/cfg/" both resolve to "/cfg/DBConfig.xml".
+                if (!Path.EndsWith(System.IO.Path.DirectorySeparatorChar)) { Path += System.IO.Path.DirectorySeparatorChar; }
                 // Attempt to load the file
                 xdXML.Load(Path + "DBConfig.xml");
             }

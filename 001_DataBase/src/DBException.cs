@@ -26,6 +26,7 @@ namespace DataBase
         public DBException(string Message, Exception Ex, DBError Error)
             : base(Message, Ex)
         {
+            dbeError = Error;
         }
 
         /// <summary>
@@ -66,8 +67,7 @@ namespace DataBase
         /// </summary>
         public DBError Error
         {
-            // Returns the default enum value unless a subclass assigns dbeError; none of the
-            // constructors here store their Error argument.
+            // Unknown unless the constructor was given an Error or a subclass sets one.
             get
             {
                 return dbeError;

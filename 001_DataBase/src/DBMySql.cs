@@ -211,7 +211,7 @@ namespace DataBase
             // LastAutoID read that follows returns the same number another session cannot change.
             // For example, a column holding 41 becomes 42 and 42 is returned. Every row of the
             // table is updated, so the table is expected to hold a single counter row.
-            sbCommandBuffer.Append("UPDATE " + Table + " SET " + Column + " = LAST_INSERT_ID( " + Column + " + 1 )");
+            CommandText = "UPDATE " + Table + " SET " + Column + " = LAST_INSERT_ID( " + Column + " + 1 )";
             ExecuteNonQuery();
             return LastAutoID;
         }
@@ -573,7 +573,6 @@ namespace DataBase
         /// <param name="Value">The value.</param> 
         internal override void UpdateParameter(string Name, string Key, object Value)
         {
-            base.UpdateParameter(Name, Key, Value);
             MySqlParameter cbpParam = null;
 
             // Parameters that are not registered are ignored. A registered name has its first
@@ -592,12 +591,17 @@ namespace DataBase
                 case "isnullable":
                     cbpParam.IsNullable = (bool)Value;
                     break;
+                case "dbdatatype":
+                    cbpParam.MySqlDbType = GetHelperType((DBParameter)Value);
+                    break;
                 // "isunsigned" is accepted but has no effect here.
                 case "isunsigned":
                     break;
                 default:
                     break;
             }
+            // The base renames the parameter, so it runs after the lookup by the old name.
+            base.UpdateParameter(Name, Key, Value);
         }
         #endregion
 

@@ -228,7 +228,7 @@ namespace DataBase
                 sbConnection.Append("Driver={" + DBProvider.Provider + "};");
 
             if (Username.Length > 0)
-                sbConnection.Append("User ID=" + Username + ";");
+                sbConnection.Append("UID=" + Username + ";");
 
             if (Password.Length > 0)
                 sbConnection.Append("Password=" + Password + ";");

@@ -66,8 +66,7 @@ namespace DataBase
         /// <param name="Error"></param>
         internal void SetError(DBError Error)
         {
-            // This is the only way dbeError gets a value in this class; the constructor's Error
-            // argument is passed to the base and not kept there.
+            // Replaces the Error given to the constructor, if any.
             dbeError = Error;
         }
 

@@ -34,7 +34,7 @@ namespace DatabaseExampleApplication
 			MainDB.Parameters.Clear();
 
 			// add a logger, run a select and read from the IDataReader
-			DB.AddLogger(@"C:\Database\Logs\MyDatabaseLog.log", DBQueryType.All);
+			DB.AddLogger(@"C:\Database\Logs\MyDatabaseLog.log", DBQueryType.AllTypes);
 			DB.Parameters.Add("@accnum", "AccountNumber", 12345, true);
 			DB.CommandText = "SELECT * FROM Accounts WHERE AccountNumber = @accnum";
 			IDataReader Reader = DB.ExecuteReader();
