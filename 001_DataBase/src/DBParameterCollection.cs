@@ -100,7 +100,7 @@ namespace DataBase
         /// <summary>
         /// Gets the parameters that are search keys for the table: those marked when they were
         /// added and, when AutoDiscoverSearchKeys is on, those whose column is in the table's
-        /// primary key, or where it has none, in its unique constraints
+        /// primary key as GetTableSchema reports it
         /// </summary>
         /// <param name="Table">The table the keys are for</param>
         /// <returns>A collection of the search key parameters</returns>
@@ -110,22 +110,11 @@ namespace DataBase
             if (ParentDBObject.AutoDiscoverSearchKeys)
             {
                 DataTable dtSchema = ParentDBObject.GetTableSchema(Table);
+                // The schema's primary key is the table's primary key or, where it has none, the
+                // unique key that the server reports in its place.
                 foreach (DataColumn dc in dtSchema.PrimaryKey)
                 {
                     hsKeyColumns.Add(dc.ColumnName);
-                }
-                if (hsKeyColumns.Count == 0)
-                {
-                    foreach (Constraint c in dtSchema.Constraints)
-                    {
-                        if (c is UniqueConstraint)
-                        {
-                            foreach (DataColumn dc in ((UniqueConstraint)c).Columns)
-                            {
-                                hsKeyColumns.Add(dc.ColumnName);
-                            }
-                        }
-                    }
                 }
             }
             DBParameterCollection dbpcKeys = new DBParameterCollection();
