@@ -25,6 +25,8 @@ namespace DataBase
         protected int iRowsAffected;
         protected DBTransaction dbtTransaction;
         protected bool bAutoDiscoverUpdateKeys;
+        // How many of the buffer's connects this object holds
+        private uint iConnections = 0;
 
         /// <summary>
         /// When DBProvider.Singleton is set, cbBuffer is shared with every other DBCommon instance
@@ -139,8 +141,9 @@ namespace DataBase
             try
             {
                 // The finalizer may run after cbBuffer has been finalized, or on an object that
-                // never connected, so all exceptions are swallowed here. A shared buffer is
-                // disconnected for every other user too.
+                // never connected, so all exceptions are swallowed here. Only the connects this
+                // object still holds are released, so the other users of a shared buffer stay
+                // connected.
                 Disconnect();
             }
             catch { }
@@ -214,6 +217,7 @@ namespace DataBase
         public void Connect()
         {
             cbBuffer.Connect();
+            iConnections++;
         }
 
         /// <summary>
@@ -221,7 +225,11 @@ namespace DataBase
         /// </summary>
         public void Disconnect()
         {
-            cbBuffer.Disconnect();   
+            if (iConnections > 0)
+            {
+                iConnections--;
+                cbBuffer.Disconnect();
+            }
         }
 
         /// <summary>
@@ -664,19 +672,24 @@ namespace DataBase
             // Adding the temporary parameter under a fixed prefix keeps it from colliding with the
             // caller's own names. Example: Key "id" gives @pk_search_id.
             Parameters.Add("@" + key + Key, value);
-            IDataReader dataReader;
+            IDataReader dataReader = null;
             // This replaces any command text the caller had set.
             CommandText = "SELECT count(*) FROM " + Table + " WHERE " + Key + " = @" + key + Key;
-            dataReader=ExecuteReader();
-            if (dataReader.Read())
+            try
             {
-                rVal=dataReader.GetInt32(0);
+                dataReader=ExecuteReader();
+                if (dataReader.Read())
+                {
+                    rVal=dataReader.GetInt32(0);
+                }
             }
-            // If Read or GetInt32 throws, the reader stays open and the temporary parameter is not
-            // removed.
-            dataReader.Close();
-            // Clean up the added search keys
-            Parameters.RemoveAt("@" + key + Key);
+            finally
+            {
+                // The reader is closed and the added search key removed even when the query fails.
+                if (dataReader != null)
+                    dataReader.Close();
+                Parameters.RemoveAt("@" + key + Key);
+            }
             return rVal;
         }
 
@@ -796,7 +809,7 @@ namespace DataBase
             {
                 return;
             }
-            string sQuery="";
+            string sQuery=CommandText;
             // Text commands are always logged as-is at this point; the type filter is applied
             // later by OKToLog.
             if (CommandType == CommandType.Text)
@@ -807,8 +820,7 @@ namespace DataBase
             {
                 sQuery = GetStoredProcedureString();
             }
-            // For any other command type sQuery is empty, and the overload logs CommandText anyway
-            // rather than the sQuery argument.
+            // Any other command type logs CommandText.
             LogCurrentQuery(sQuery, true);
         }
 
@@ -822,8 +834,7 @@ namespace DataBase
             if (lComposite.LoggerCount>0 && OKToLog())
             {
                 sbLoggerBuffer.Remove(0, sbLoggerBuffer.Length);
-                // The Command argument is ignored here; CommandText is the text that gets logged.
-                sbLoggerBuffer.Append(CommandText);
+                sbLoggerBuffer.Append(Command);
                 if (replaceParams)
                 {
                     foreach (DBParameter dp in Parameters)
@@ -971,10 +982,9 @@ namespace DataBase
             {
                 foreach (ConnectionBuffer conBuffer in ConBuffer)
                 {
-                    // A buffer is reused when the server names match, or when the types match and
-                    // either host string contains the other. Example: "db1" and "db1.local" share
-                    // a buffer.
-                    if ((!String.IsNullOrEmpty(conBuffer.Server) && conBuffer.Server == Config.Server) || ((conBuffer.Type==Config.Type) && (conBuffer.Host.IndexOf(Config.Host) > -1 || Config.Host.IndexOf(conBuffer.Host) > -1)))
+                    // A buffer is reused when the server names match, or when the types and the
+                    // hosts match.
+                    if ((!String.IsNullOrEmpty(conBuffer.Server) && conBuffer.Server == Config.Server) || ((conBuffer.Type==Config.Type) && conBuffer.Host == Config.Host))
                     {
                         // Assign the buffer to our current buffer
                         cbBuffer = conBuffer;
@@ -998,7 +1008,7 @@ namespace DataBase
             }
             // Each connect resets the per-instance flag back to the provider-wide default.
             bAutoDiscoverUpdateKeys = DBProvider.AutoDiscoverSearchKeys;
-            cbBuffer.Connect();
+            Connect();
         }
 
         internal DBParameter CreateParameter(string parameterName)
@@ -1033,9 +1043,8 @@ namespace DataBase
         {
             foreach (IDbDataParameter p in cbBuffer.Command.Parameters)
             {
-	            // Matching requires equal names and equal values; a null inner value throws on
-	            // Equals.
-	            if (p.ParameterName==sParameterPrefix + Param.ParameterName.Substring(1) && p.Value.Equals(Param.Value))
+	            // Matching requires equal names and equal values; a null value matches a null value.
+	            if (p.ParameterName==sParameterPrefix + Param.ParameterName.Substring(1) && Equals(p.Value, Param.Value))
                 {
 	                cbBuffer.Command.Parameters.Remove(p);
 	                break;

@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.Data.Odbc;
 using System.Text;
 using System.Collections.Specialized;
+using System.Text.RegularExpressions;
 
 
 namespace DataBase
@@ -12,6 +14,9 @@ namespace DataBase
     /// </summary>
     public class DBOdbc : DBCommon
     {
+        // Copies that bind a parameter whose marker stands more than once in the last command
+        private ArrayList alCopies = new ArrayList();
+
         #region Constructors and Destructors
             
         /// <summary>
@@ -19,7 +24,7 @@ namespace DataBase
         /// </summary>
         public DBOdbc()
         {
-            // ODBC keeps the "@" prefix, and PrepareCommand does not rewrite the parameter names.
+            // ODBC keeps the "@" prefix; PrepareCommand swaps the markers for positional "?".
             sParameterPrefix = "@";
         }
         
@@ -133,7 +138,35 @@ namespace DataBase
         /// </summary>
         protected override void PrepareCommand()
         {
-            cbBuffer.Command.CommandText = CommandText;
+            // ODBC binds "?" markers by position: each "@name" marker of a parameter becomes "?",
+            // and the parameters move to the front in the order of their markers. A marker that
+            // stands again is bound through a copy, which the next command drops.
+            IList lBound = cbBuffer.Command.Parameters;
+            foreach (object copy in alCopies)
+                if (lBound.Contains(copy))
+                    lBound.Remove(copy);
+            alCopies.Clear();
+            int index = 0;
+            cbBuffer.Command.CommandText = Regex.Replace(CommandText, @"(?<!@)@\w+", delegate(Match marker)
+            {
+                foreach (DBParameter par in Parameters)
+                {
+                    if (par.ParameterName == marker.Value)
+                    {
+                        object bound = par.InnerParameter;
+                        if (lBound.IndexOf(bound) < index)
+                        {
+                            bound = ((ICloneable)bound).Clone();
+                            alCopies.Add(bound);
+                        }
+                        else
+                            lBound.Remove(bound);
+                        lBound.Insert(index++, bound);
+                        return "?";
+                    }
+                }
+                return marker.Value;
+            });
         }
             
         /// <summary>

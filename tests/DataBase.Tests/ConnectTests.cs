@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Runtime.CompilerServices;
 using DataBase;
 using Xunit;
 
@@ -80,6 +81,25 @@ namespace DataBase.Tests
             Assert.Equal(ConnectionState.Open, second.ConnectionState);
             second.Disconnect();
             Assert.Equal(ConnectionState.Closed, second.ConnectionState);
+
+            // A host inside another is another server.
+            DBCommon local = DBProvider.Connect("MySql", "Local", "localhost", "dbtest", "dbuser", "dbpass");
+            DBCommon shortHost = DBProvider.Connect("ShortHostServer");
+            Assert.Equal("dbexample", shortHost.ExecuteScalar("SELECT DATABASE()"));
+            shortHost.Disconnect();
+
+            // A collected object that has disconnected leaves the others connected.
+            ConnectAndDisconnect("Local");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal("dbtest", local.ExecuteScalar("SELECT DATABASE()"));
+            local.Disconnect();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ConnectAndDisconnect(string Server)
+        {
+            DBProvider.Connect("MySql", Server, "localhost", "dbtest", "dbuser", "dbpass").Disconnect();
         }
     }
 }

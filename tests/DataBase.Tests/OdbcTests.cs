@@ -17,11 +17,16 @@ namespace DataBase.Tests
             ulong id = odbc.LastAutoID;
             Assert.True(id > 0);
             odbc.Parameters.Clear();
-            odbc.Parameters.Add("@id", (long)id);
+            odbc.Parameters.Add("@id", "id", (long)id, true);
             IDataReader reader = odbc.ExecuteReader("SELECT name FROM items WHERE id = ?");
             Assert.True(reader.Read());
             Assert.Equal("odbc item", reader.GetString(0));
             reader.Close();
+
+            // "@name" markers are bound in the order in which they stand in the text.
+            odbc.Parameters.Add("@name", "name", "renamed");
+            Assert.Equal(1, odbc.ExecuteAutoUpdate("items"));
+            Assert.Equal(1L, odbc.ExecuteScalar("SELECT count(*) FROM items WHERE name = @name OR id = @id AND name = @name"));
             Assert.Throws<DBException>(() => odbc.GenerateSequenceNumber("counter"));
             Assert.Throws<DBException>(() => odbc.GetEnumeration("items", "color"));
             odbc.Disconnect();
