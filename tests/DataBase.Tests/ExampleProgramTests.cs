@@ -14,12 +14,12 @@ namespace DataBase.Tests
             DBCommon db = DBProvider.Connect("MySql", "Example", "localhost", "dbexample", "dbuser", "dbpass");
             db.ExecuteNonQuery("UPDATE Accounts SET FirstName = 'John', LastName = 'Smith' WHERE AccountNumber = 12345");
             string root = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "002_DatabaseExampleApplication")))
+            while (!Directory.Exists(Path.Combine(root, "DatabaseExampleApplication")))
             {
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
             string workDir = Directory.CreateTempSubdirectory().FullName;
-            ProcessStartInfo start = new ProcessStartInfo("dotnet", "run --project \"" + Path.Combine(root, "002_DatabaseExampleApplication") + "\"");
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "run --project \"" + Path.Combine(root, "DatabaseExampleApplication") + "\"");
             start.WorkingDirectory = workDir;
             Process example = Process.Start(start);
             Assert.True(example.WaitForExit(300000));
