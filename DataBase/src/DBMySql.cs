@@ -228,33 +228,33 @@ namespace DataBase
             DBQueryException dbEx = base.GetSpecificException(Ex);
             if (Ex is MySqlException)
             {
-                switch (((MySqlException)Ex).Number)
+                switch ((MySqlErrorCode)((MySqlException)Ex).Number)
                 {
                     // Both server codes map to the same common error kind.
-                    case 1022:
-                    case 1061:
+                    case MySqlErrorCode.DuplicateKey:
+                    case MySqlErrorCode.DuplicateKeyName:
                         dbEx.SetError(DBError.DuplicateKeyName);
                         break;
-                    case 1032:
+                    case MySqlErrorCode.KeyNotFound:
                         dbEx.SetError(DBError.KeyNotFound);
                         break;
-                    case 1062:
+                    case MySqlErrorCode.DuplicateKeyEntry:
                         dbEx.SetError(DBError.DuplicateKeyEntry);
                         break;
-                    case 1130:
+                    case MySqlErrorCode.HostNotPrivileged:
                         dbEx.SetError(DBError.HostNotPrivileged);
                         break;
                     // This code is mapped to Unknown explicitly, the same as the default branch.
-                    case 1131:
+                    case MySqlErrorCode.AnonymousUser:
                         dbEx.SetError(DBError.Unknown);
                         break;
-                    case 1132:
+                    case MySqlErrorCode.PasswordNotAllowed:
                         dbEx.SetError(DBError.PasswordNotAllowed);
                         break;
-                    case 1133:
+                    case MySqlErrorCode.PasswordNoMatch:
                         dbEx.SetError(DBError.PasswordNoMatch);
                         break;
-                    case 1153:
+                    case MySqlErrorCode.PacketTooLarge:
                         dbEx.SetError(DBError.PacketSize);
                         break;
                     default:
