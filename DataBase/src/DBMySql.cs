@@ -136,12 +136,7 @@ namespace DataBase
                 // and c. A value that itself contains a comma is split into two.
                 tempValues= tempValues.Replace(")", "");
                 tempValues= tempValues.Replace("'", "");
-                string sep = ",";
-                char[] seperator = sep.ToCharArray();
-                string[] vals = null;
-                vals= tempValues.Split(seperator);
-
-                foreach (string str in vals)
+                foreach (string str in tempValues.Split(','))
                     enumValues.Add(str);
             }
             else
