@@ -186,20 +186,20 @@ namespace DataBase
         /// </param>
         protected override void SetCommand(string CommandType)
         {
-            OdbcCommandBuilder sbBuilder = (OdbcCommandBuilder)cbBuffer.Builder;
+            OdbcCommandBuilder scBuilder = (OdbcCommandBuilder)cbBuffer.Builder;
 
             switch (CommandType.ToLower())
         	{
                 case "insert":
-                    cbBuffer.Adapter.InsertCommand = sbBuilder.GetInsertCommand();
+                    cbBuffer.Adapter.InsertCommand = scBuilder.GetInsertCommand();
                     break;
 
                 case "update":
-                    cbBuffer.Adapter.UpdateCommand = sbBuilder.GetUpdateCommand();
+                    cbBuffer.Adapter.UpdateCommand = scBuilder.GetUpdateCommand();
                     break;
 
                 case "delete":
-                    cbBuffer.Adapter.DeleteCommand = sbBuilder.GetDeleteCommand();
+                    cbBuffer.Adapter.DeleteCommand = scBuilder.GetDeleteCommand();
                     break;
 
             	default:
