@@ -107,7 +107,7 @@ namespace DataBase
     /// 
     /// With MySql Connector/Net
     /// 
-    /// par = MySQLDbType.VarChar;
+    /// par = MySqlDbType.VarChar;
     /// MySqlCommand.Parameters.Add(par); 
     /// 
     /// With Odbc.NET Data Provider

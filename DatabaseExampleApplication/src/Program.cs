@@ -8,7 +8,7 @@ namespace DatabaseExampleApplication
 		/// <summary> 
 		/// This is a sample application designed to demonstrate how to use the Sapphire .NET Code Library DataBase.DLL file
 		/// A complete set of examples are in the guide provided with the library
-		/// View your configuration file (Config.DBCfg) to see how these parameters are set up here in the code
+		/// View your configuration file (DBConfig.xml) to see how these parameters are set up here in the code
 		/// </summary>
 		[STAThread]
 		static void Main(string[] args)
